@@ -35,7 +35,7 @@ for(int i=0;i<args.Length;i++){
   foreach(var live in enemies){
     var visual=live.GetComponentInChildren<ToyChicaVisual>(true);var eyes=visual.Rig.skin.sharedMaterials.First(material=>material.name.StartsWith("ToyChicaEyes"));
     var freddyOn=visual.OriginalRenderers.Any(renderer=>renderer.enabled&&!(renderer is ParticleSystemRenderer))||visual.Controller.hallucinationCanvas.enabled;
-    Console.WriteLine($"{live.GetComponent<EnemyParent>().enemyName} ({live.name}): model {(visual.Rig.skin.enabled?"shown":"hidden")}, eyes {visual.EyeState} {eyes.color}, Freddy's renderers {(freddyOn?"on":"off")}, pelvis at {visual.Hip.position}"
+    Console.WriteLine($"{live.GetComponent<EnemyParent>().enemyName} ({live.name}): model {(visual.Rig.skin.enabled?"shown":"hidden")}, eyes {visual.EyeState} {eyes.color} emission {(eyes.IsKeywordEnabled("_EMISSION")?"on":"off")}, Freddy's renderers {(freddyOn?"on":"off")}, pelvis at {visual.Hip.position}"
       +string.Concat(watched.Select(source=>visual.Targets[Array.FindIndex(visual.Sources,each=>each.name==source)]).Select(target=>$", {target.name} at {target.rotation.eulerAngles}")));
   }
 }
