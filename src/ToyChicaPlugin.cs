@@ -96,20 +96,20 @@ public sealed class ToyChicaVisual : MonoBehaviour {
   public bool Visible=true; public string EyeState="normal";
   Material[] materials; Color[] originalColors; int eyeMode;
   public void Configure(Transform frame){
-    Frame=frame;var all=new Dictionary<string,Transform>();
+    Frame=frame;var freddyTransforms=new Dictionary<string,Transform>();
     // Skip the Toy Chica bones so only Freddy's transforms can be sources. A later duplicate name
     // overwrites an earlier one.
-    foreach(var transform in frame.GetComponentsInChildren<Transform>(true)){if(transform.IsChildOf(Rig.transform))continue;all[transform.name]=transform;}
+    foreach(var transform in frame.GetComponentsInChildren<Transform>(true)){if(transform.IsChildOf(Rig.transform))continue;freddyTransforms[transform.name]=transform;}
     var sources=new List<Transform>();var targets=new List<Transform>();var sourceRest=new List<Quaternion>();var targetRest=new List<Quaternion>();
     foreach(var target in Rig.bones){
-      var sourceName=SourceName(target.name); if(sourceName==null||!all.TryGetValue(sourceName,out var source))continue;
+      var sourceName=SourceName(target.name); if(sourceName==null||!freddyTransforms.TryGetValue(sourceName,out var source))continue;
       // Rests are stored relative to the frame, so turning the whole enemy is not read as bone
       // motion.
       sources.Add(source);targets.Add(target);sourceRest.Add(Quaternion.Inverse(frame.rotation)*source.rotation);targetRest.Add(Quaternion.Inverse(frame.rotation)*target.rotation);
     }
     Sources=sources.ToArray();Targets=targets.ToArray();SourceRest=sourceRest.ToArray();TargetRest=targetRest.ToArray();
     if(Sources.Length<15)throw new InvalidOperationException("Toy Chica skeleton mapping incomplete: "+Sources.Length);
-    Hip=Rig.Bone("bip_pelvis_01");SourceHip=all["hip.bn"];
+    Hip=Rig.Bone("bip_pelvis_01");SourceHip=freddyTransforms["hip.bn"];
     // The imported humanoid pelvis has a large authored offset from Freddy's
     // hip. Retain that imported offset while following Freddy's lateral sway.
     HipRest=Rig.transform.InverseTransformPoint(Hip.position);
