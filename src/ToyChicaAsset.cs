@@ -30,7 +30,7 @@ public sealed class ToyChicaAsset {
         vertices[i]=ReadVector(r);normals[i]=ReadVector(r);uvs[i]=new Vector2(r.ReadSingle(),r.ReadSingle());
         weights[i]=new BoneWeight{boneIndex0=r.ReadInt32(),boneIndex1=r.ReadInt32(),boneIndex2=r.ReadInt32(),boneIndex3=r.ReadInt32(),weight0=r.ReadSingle(),weight1=r.ReadSingle(),weight2=r.ReadSingle(),weight3=r.ReadSingle()};
       }
-      int all=r.ReadInt32(); var triangles=ReadIndices(r,all,count,6000000);
+      int indexCount=r.ReadInt32(); var triangles=ReadIndices(r,indexCount,count,6000000);
       // UInt32 indices allow more than 65535 vertices. Vertices are assigned before triangles,
       // whose indices must fall inside them.
       mesh=new Mesh{name="Toy Chica supplied model",indexFormat=UnityEngine.Rendering.IndexFormat.UInt32,vertices=vertices,normals=normals,uv=uvs,boneWeights=weights,bindposes=bind,triangles=triangles};
@@ -48,7 +48,7 @@ public sealed class ToyChicaAsset {
         // colour.
         string metallic=stem+"-material-"+i+"-metallic.png"; if(File.Exists(Path.Combine(directory,metallic))) { material.SetTexture("_MetallicGlossMap",LoadTexture(directory,metallic,true));material.EnableKeyword("_METALLICGLOSSMAP");material.SetFloat("_GlossMapScale",1f);}
         // Each submesh's index count is capped by the total read earlier.
-        mesh.SetTriangles(ReadIndices(r,r.ReadInt32(),count,all),i);materials[i]=material;
+        mesh.SetTriangles(ReadIndices(r,r.ReadInt32(),count,indexCount),i);materials[i]=material;
       }
       // The whole file must be consumed.
       if(r.BaseStream.Position!=r.BaseStream.Length) throw new InvalidDataException("Trailing model bytes");
@@ -62,8 +62,8 @@ public sealed class ToyChicaAsset {
       for(int i=0;i+2<blackTriangles.Length;i+=3) {
         bool isEye=true;
         for(int j=0;j<3;j++) if(EyeWeight(weights[blackTriangles[i+j]],names)<.9f) isEye=false;
-        var triangle=isEye?eyes:body;
-        triangle.Add(blackTriangles[i]);triangle.Add(blackTriangles[i+1]);triangle.Add(blackTriangles[i+2]);
+        var submesh=isEye?eyes:body;
+        submesh.Add(blackTriangles[i]);submesh.Add(blackTriangles[i+1]);submesh.Add(blackTriangles[i+2]);
       }
       // This counts indices, so fewer than 100 means about 33 triangles or less.
       if(eyes.Count<100) throw new InvalidDataException("Toy Chica eyeball geometry could not be isolated.");
