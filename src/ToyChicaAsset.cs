@@ -71,8 +71,7 @@ public sealed class ToyChicaAsset {
       int eyeIndex=materials.Length;
       // A separate copy, so recolouring the eyes leaves the body's Black material alone. Its name
       // contains "eye", which the visual's eye-material matching relies on.
-      var eyeMaterial=new Material(materials[blackIndex]){name="ToyChicaEyes"};
-      dynamicMaterials[eyeIndex]=eyeMaterial;
+      dynamicMaterials[eyeIndex]=new Material(materials[blackIndex]){name="ToyChicaEyes"};
       // The eye submesh goes last, so submesh i still pairs with material i.
       mesh.subMeshCount=dynamicMaterials.Length;
       mesh.SetTriangles(body.ToArray(),blackIndex);
